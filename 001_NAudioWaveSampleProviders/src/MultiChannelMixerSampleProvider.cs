@@ -139,14 +139,6 @@ namespace NAudio.Wave.SampleProviders
             }
             // New inputs start with the fader fully down.
             newInput.Volume = 0;
-            lock (this.sources)
-            {
-                if (this.sources.Count >= MaxInputs)
-                {
-                    throw new InvalidOperationException("Too many mixer inputs");
-                }
-                this.sources.Add(newInput);
-            }
             if (this.WaveFormat == null) // Only executed on the first source added regardless, ensures the Waveformat is updated to any sample providers.
             {
                 this.WaveFormat = WaveFormat.CreateIeeeFloatWaveFormat(mixerInput.WaveFormat.SampleRate, OutputChannels);
@@ -159,6 +151,14 @@ namespace NAudio.Wave.SampleProviders
                 {
                     throw new ArgumentException("All mixer inputs must have the same Sample Rate");
                 }
+            }
+            lock (this.sources)
+            {
+                if (this.sources.Count >= MaxInputs)
+                {
+                    throw new InvalidOperationException("Too many mixer inputs");
+                }
+                this.sources.Add(newInput);
             }
         }
 
@@ -220,7 +220,7 @@ namespace NAudio.Wave.SampleProviders
         /// <returns>Number of samples read</returns>
         public int Read(float[] buffer, int offset, int count)
         {
-            int lastSampleWrote = 0;
+            int lastSampleWrote = -1;
             int sourceSamplesRead = 0;
             bool notYetFetched = true;
             // count is interleaved output samples, so this is frames. Example: 512 samples across
@@ -269,7 +269,7 @@ namespace NAudio.Wave.SampleProviders
                                                 // The first write to an output sample assigns and
                                                 // later ones add; this relies on output indices
                                                 // rising within each input.
-                                                if (outSampleNumber > lastSampleWrote || lastSampleWrote == 0)
+                                                if (outSampleNumber > lastSampleWrote)
                                                 {
                                                     // Gain is routing gain, fader when post fader,
                                                     // channel master, master when post fader, then
