@@ -206,11 +206,11 @@ namespace Resto.Front.Api.DigitalVoice
 
         private void HandleDeliveryOrderChanges()
         {
-            Task.Run(() =>
+            Task.Factory.StartNew(() =>
             {
                 // GetConsumingEnumerable blocks while the queue is empty and never ends unless the
-                // collection is completed. This loop therefore owns a worker for the plugin's
-                // lifetime and handles events strictly one at a time.
+                // collection is completed. This loop therefore owns a thread of its own for the
+                // plugin's lifetime and handles events strictly one at a time.
                 foreach (var entityAction in _deliveryOrderChanges.GetConsumingEnumerable())
                 {
                     try
@@ -282,11 +282,11 @@ namespace Resto.Front.Api.DigitalVoice
                         PluginContext.Log.Error(e.ToString());
                     }
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
         private void HandleBalanserOrderChanges()
         {
-            Task.Run(() =>
+            Task.Factory.StartNew(() =>
             {
                 foreach (var entityAction in _balancerOrderChanges.GetConsumingEnumerable())
                 {
@@ -332,12 +332,12 @@ namespace Resto.Front.Api.DigitalVoice
                         PluginContext.Log.Info(e.Message);
                     }
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         private void HandleKitchenOrderChanges()
         {
-            Task.Run(() =>
+            Task.Factory.StartNew(() =>
             {
                 foreach (var entityAction in _kitchenOrderChanges.GetConsumingEnumerable())
                 {
@@ -435,11 +435,11 @@ namespace Resto.Front.Api.DigitalVoice
                         PluginContext.Log.Error(e.ToString());
                     }
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
         private void HandleOrderChanges()
         {
-            Task.Run(() =>
+            Task.Factory.StartNew(() =>
             {
                 foreach (var orderId in _orderChanges.GetConsumingEnumerable())
                 {
@@ -466,7 +466,7 @@ namespace Resto.Front.Api.DigitalVoice
                         PluginContext.Log.Error(e.ToString());
                     }
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         private void OrderChangedNotification(EntityChangedEventArgs<IOrder> args)
@@ -671,7 +671,7 @@ namespace Resto.Front.Api.DigitalVoice
 
             if (snapshot.Status != status)
             {
-                PluginContext.Log.Info($"Сменился статус заказ с балансира с {snapshot} на  {status}");
+                PluginContext.Log.Info($"Сменился статус заказ с балансира с {snapshot.Status} на  {status}");
                 this.StoreSnapshot(orderId, status);
                 hasChages = true;
             }
@@ -695,7 +695,7 @@ namespace Resto.Front.Api.DigitalVoice
 
             if (snapshot.Status != status)
             {
-                PluginContext.Log.Info($"Сменился статус кухонного заказа с  с {snapshot} на  {status}");
+                PluginContext.Log.Info($"Сменился статус кухонного заказа с  с {snapshot.Status} на  {status}");
                 this.StoreSnapshot(orderId, status);
                 hasChages = true;
             }
