@@ -80,6 +80,26 @@ namespace Resto.Front.Api.DigitalVoice.Tests
         }
 
         [Fact]
+        public void DisposeRemovesTheButtonAndHandlesNoLaterEvent()
+        {
+            Start(Config(v1 => v1.BalanserConfig.IsEnable = false));
+            Kitchen(EntityEventType.Added, KitchenOrderProcessingStatus.Idle);
+            WaitFor("Воспроизведение завершено", 2);
+            Assert.Equal(1, Sounds("NewKitchenOrder"));
+
+            Plugin.Dispose();
+            // The static config watcher may still reload the file this test saved; that is not an event.
+            Thread.Sleep(1000);
+            int lines = Host.Log.Lines.Count;
+
+            Assert.Throws<KeyNotFoundException>(() => Host.PressButton("Устройства вывода"));
+            Kitchen(EntityEventType.Added, KitchenOrderProcessingStatus.Idle);
+            Thread.Sleep(500);
+            Assert.Equal(lines, Host.Log.Lines.Count);
+            Assert.Equal(1, Sounds("NewKitchenOrder"));
+        }
+
+        [Fact]
         public void BalancerAddedOnlyRecordsTheStageAndAChangePlaysItsSound()
         {
             Start(Config(v1 => v1.KitchenOrderConfig.IsEnable = false));
