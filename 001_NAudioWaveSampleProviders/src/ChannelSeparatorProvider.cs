@@ -84,12 +84,13 @@ namespace NAudio.Wave.SampleProviders
                 // its channel out of the same interleaved block.
                 Read(sourceBuffer, offset, count);
             }
+            // Every connector gets at most the frames of the last master read, and no more than it
+            // asked for.
+            int frames = Math.Min(count, outputbackup);
             // De-interleaves one channel. Example: with 2 channels and channel 1, output samples
             // come from source indices 1, 3, 5 and so on.
-            BuffPaste(sourceBuffer, offset, count, buffer, AvailableChannels, Connection.ChannelNumber);
-            // Every connector gets the frame count of the last master read, not a count of its
-            // own.
-            return outputbackup;
+            BuffPaste(sourceBuffer, offset, frames, buffer, AvailableChannels, Connection.ChannelNumber);
+            return frames;
         }
 
         public void Register(ChannelSeparatorConnector Input)

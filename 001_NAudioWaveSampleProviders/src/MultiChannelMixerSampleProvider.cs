@@ -259,13 +259,13 @@ namespace NAudio.Wave.SampleProviders
                                         int inputChannel = n % source.source.WaveFormat.Channels;
                                         for (int outputChannel = 0; outputChannel < OutputChannels; ++outputChannel)
                                         {
+                                            // find the output channel
+                                            int outSampleNumber = (n / source.source.WaveFormat.Channels) * OutputChannels + outputChannel;
                                             // After the first mixed input, a zero routing gain is
-                                            // skipped so it cannot overwrite what earlier inputs
-                                            // wrote.
-                                            if (!(source.ChannelVolumes[inputChannel][outputChannel] == 0 & LastChannelMuted))
+                                            // skipped where earlier inputs wrote, as it adds nothing
+                                            // there; past that it still writes its silence.
+                                            if (!(source.ChannelVolumes[inputChannel][outputChannel] == 0 & LastChannelMuted & outSampleNumber <= lastSampleWrote))
                                             {
-                                                // find the output channel
-                                                int outSampleNumber = (n / source.source.WaveFormat.Channels) * OutputChannels + outputChannel;
                                                 // The first write to an output sample assigns and
                                                 // later ones add; this relies on output indices
                                                 // rising within each input.
@@ -291,17 +291,6 @@ namespace NAudio.Wave.SampleProviders
                                                     * (PostFaderOutput[outputChannel] ? MasterVolume : 1)
                                                     * source.PolarityReverseMultiplier;
                                                 }
-                                                if (this.LimitMaster)
-                                                {
-                                                    // Bins the value so it doesn't overstate the 
-                                                    // speaker output.
-                                                    if (buffer[outSampleNumber + offset] > 1)
-                                                    {
-                                                        // Only positive values are capped at 1; negative
-                                                        // values are not limited here.
-                                                        buffer[outSampleNumber + offset] = 1;
-                                                    }
-                                                }
                                             }
                                         }
                                     }
@@ -317,6 +306,15 @@ namespace NAudio.Wave.SampleProviders
             // The highest output index written plus one, so the result reflects the furthest
             // sample reached, not the requested count.
             int samplesRead = lastSampleWrote + 1;
+            if (this.LimitMaster)
+            {
+                // Bins the mixed value so it doesn't overstate the speaker output, after every
+                // input has been summed.
+                for (int i = offset; i < offset + samplesRead; i++)
+                {
+                    buffer[i] = Math.Max(-1, Math.Min(1, buffer[i]));
+                }
+            }
             // With nothing mixed the whole requested range is zeroed and count is returned, giving
             // silence rather than an end of stream.
             if (notYetFetched) // Nothing was mixed, output silence

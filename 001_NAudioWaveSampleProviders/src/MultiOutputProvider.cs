@@ -53,12 +53,10 @@ namespace NAudio.Wave.SampleProviders
                 // A fresh array per read, so the copy kept for other connectors is never
                 // overwritten by a later read.
                 float[] Backup = new float[count];
-                // The source writes from offset into Backup, so a nonzero offset needs count plus
-                // offset slots.
-                outputbackup = source.Read(Backup, offset, count);
-                // Copies the whole Backup from index 0, ignoring offset, so buffer must hold at
-                // least count samples.
-                BuffPaste(Backup, ref buffer);
+                // The source fills Backup from index 0; the caller's offset applies to buffer.
+                outputbackup = source.Read(Backup, 0, count);
+                // Copies the samples read into buffer from offset.
+                BuffPaste(Backup, ref buffer, offset, outputbackup);
                 bufferbackup = Backup;
                 return outputbackup;
             }
@@ -68,8 +66,9 @@ namespace NAudio.Wave.SampleProviders
             // This method returns the latest data.
             lock (bufferbackup)
             {
-                BuffPaste(bufferbackup, ref buffer);
-                return outputbackup;
+                int samples = Math.Min(count, outputbackup);
+                BuffPaste(bufferbackup, ref buffer, offset, samples);
+                return samples;
             }
         }
         public int AppropriateRead(float[] buffer, int offset, int count, MultiOutputConnector Connection)
@@ -91,26 +90,32 @@ namespace NAudio.Wave.SampleProviders
             else
             {
 
-                // Returns the last block and the master's sample count regardless of the count
-                // asked for.
+                // Returns the last block, at most the count asked for.
                 return FakeRead(buffer, offset, count);
             }
         }
 
         public void Register(MultiOutputConnector Input)
         {
-            AmountOfOutputs += 1;
-            if (MasterConnection == null)
+            // Under the lock the connectors read with, so reads see a consistent output count.
+            lock (this)
             {
-                MasterConnection = Input;
+                AmountOfOutputs += 1;
+                if (MasterConnection == null)
+                {
+                    MasterConnection = Input;
+                }
             }
         }
         public void UnRegister(MultiOutputConnector Input)
         {
-            AmountOfOutputs = Math.Max(0, AmountOfOutputs - 1);
-            if(MasterConnection == Input)
+            lock (this)
             {
-                MasterConnection = null;
+                AmountOfOutputs = Math.Max(0, AmountOfOutputs - 1);
+                if(MasterConnection == Input)
+                {
+                    MasterConnection = null;
+                }
             }
         }
         public float[] BuffCopy(float[] buffer)
@@ -123,11 +128,11 @@ namespace NAudio.Wave.SampleProviders
             }
             return Output;
         }
-        public void BuffPaste(float[] buffer, ref float[] destinationbuffer)
+        public void BuffPaste(float[] buffer, ref float[] destinationbuffer, int offset, int count)
         {
-            for (int index = 0; index <= buffer.Length - 1; index += 1)
+            for (int index = 0; index <= count - 1; index += 1)
             {
-                destinationbuffer[index] = buffer[index];
+                destinationbuffer[offset + index] = buffer[index];
             }
             //Does not Return
         }

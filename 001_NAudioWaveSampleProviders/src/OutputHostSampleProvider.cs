@@ -53,21 +53,21 @@ namespace NAudio.Wave.SampleProviders
                 float[] Backup = new float[count];
                 // Backup is new on each read, so the array kept for other connectors is not
                 // overwritten afterwards.
-                outputbackup = source.Read(Backup, offset, count);
-                // The whole block is copied from index 0, so buffer must hold at least count
-                // samples.
-                BuffPaste(Backup, ref buffer);
+                outputbackup = source.Read(Backup, 0, count);
+                // The source fills Backup from index 0; the samples read go to buffer from offset.
+                BuffPaste(Backup, ref buffer, offset, outputbackup);
                 bufferbackup = Backup;
                 return outputbackup;
             }
         }
         public int FakeRead(float[] buffer, int offset, int count)
         {
-            // This method returns the latest data.
-            lock (bufferbackup)
+            // This method returns the latest data, under the lock that Read replaces it with.
+            lock (source)
             {
-                BuffPaste(bufferbackup, ref buffer);
-                return outputbackup;
+                int samples = Math.Min(count, outputbackup);
+                BuffPaste(bufferbackup, ref buffer, offset, samples);
+                return samples;
             }
         }
         public int AppropriateRead(float[] buffer, int offset, int count, MultiOutputConnector Connection)
@@ -89,8 +89,7 @@ namespace NAudio.Wave.SampleProviders
             else
             {
 
-                // Others get the last block and the master's sample count whatever count they
-                // asked for.
+                // Others get the last block, at most the count they asked for.
                 return FakeRead(buffer, offset, count);
             }
         }
@@ -121,11 +120,11 @@ namespace NAudio.Wave.SampleProviders
             }
             return Output;
         }
-        public void BuffPaste(float[] buffer, ref float[] destinationbuffer)
+        public void BuffPaste(float[] buffer, ref float[] destinationbuffer, int offset, int count)
         {
-            for (int index = 0; index <= buffer.Length - 1; index += 1)
+            for (int index = 0; index <= count - 1; index += 1)
             {
-                destinationbuffer[index] = buffer[index];
+                destinationbuffer[offset + index] = buffer[index];
             }
             //Does not Return
         }

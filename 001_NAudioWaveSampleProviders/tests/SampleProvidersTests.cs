@@ -38,6 +38,13 @@ namespace NAudio.Wave.SampleProviders.Tests
             Assert.Equal(new[] { 3f, 4f }, leftBuffer);
             Assert.Equal(new[] { -3f, -4f }, rightBuffer);
             Assert.Equal(2, source.Reads);
+
+            // Another connector gets no more frames than it asks for, nor than the master read.
+            left.Read(leftBuffer, 0, 2);
+            Assert.Equal(1, right.Read(rightBuffer, 0, 1));
+            Assert.Equal(new[] { -1f, -4f }, rightBuffer);
+            left.Read(leftBuffer, 0, 2);
+            Assert.Equal(2, right.Read(new float[3], 0, 3));
         }
 
         /// <summary>
@@ -94,6 +101,24 @@ namespace NAudio.Wave.SampleProviders.Tests
         }
 
         [Fact]
+        public void MixerEndsWithItsInputsAndWritesEveryOutputWhenAnEarlierInputHasEnded()
+        {
+            var mixer = new MultiChannelMixerSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(44100, 1), 2);
+            mixer.AddMixerInput(new TestSource(1, new float[0], repeat: false));
+            mixer.AddMixerInput(new TestSource(1, new[] { 0.5f }, repeat: false));
+            foreach (var input in mixer.MixerInputs)
+            {
+                input.Volume = 1;
+                input.ChannelVolumes[0] = new[] { 1f, 0f };
+            }
+            var buffer = Enumerable.Repeat(9f, 4).ToArray();
+
+            Assert.Equal(2, mixer.Read(buffer, 0, 4));
+            Assert.Equal(new[] { 0.5f, 0f }, buffer.Take(2));
+            Assert.Equal(0, mixer.Read(buffer, 0, 4));
+        }
+
+        [Fact]
         public void MultiOutputHandsEveryConnectorTheSameBlockAdvancingTheSourceOncePerRound()
         {
             var source = new TestSource(1, new[] { 1f, 2f, 3f, 4f });
@@ -111,6 +136,14 @@ namespace NAudio.Wave.SampleProviders.Tests
                 Assert.Equal(a, b);
                 Assert.Equal(round + 1, source.Reads);
             }
+
+            // Offsets are kept, and another connector gets no more than it asks for.
+            var c = new float[3];
+            Assert.Equal(2, first.Read(c, 1, 2));
+            Assert.Equal(new[] { 0f, 1f, 2f }, c);
+            var d = new float[1];
+            Assert.Equal(1, second.Read(d, 0, 1));
+            Assert.Equal(new[] { 1f }, d);
         }
 
         [Fact]
@@ -121,6 +154,19 @@ namespace NAudio.Wave.SampleProviders.Tests
 
             Assert.Equal(4, host.Read(buffer, 0, 4));
             Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 0.4f }, buffer);
+
+            // A master read keeps the offset; another connector gets no more than it asks for.
+            var shared = new MultiOutput(new SilenceSampleProvider(host.WaveFormat));
+            var master = new MultiOutputConnector(shared);
+            var other = new MultiOutputConnector(shared);
+            host.Register(master);
+            host.Register(other);
+            var offsetBuffer = new float[5];
+            Assert.Equal(4, host.AppropriateRead(offsetBuffer, 1, 4, master));
+            Assert.Equal(new[] { 0f, 0.1f, 0.2f, 0.3f, 0.4f }, offsetBuffer);
+            var small = new float[2];
+            Assert.Equal(2, host.AppropriateRead(small, 0, 2, other));
+            Assert.Equal(new[] { 0.1f, 0.2f }, small);
         }
 
         [Fact]
