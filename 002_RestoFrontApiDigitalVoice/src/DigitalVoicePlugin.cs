@@ -107,7 +107,8 @@ namespace Resto.Front.Api.DigitalVoice
                     {
                         var r = sr.ReadToEnd();
                         PluginContext.Log.Info(r);
-                        return Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Configs.PluginConfig>(r);
+                        // An empty or null file gives no config, and is treated like a failure.
+                        return Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Configs.PluginConfig>(r) ?? DigitalVoicePlugin._currentConfig;
                     }
                 }
                 catch (Exception e)

@@ -28,6 +28,19 @@ namespace Resto.Front.Api.DigitalVoice.Tests
             Assert.Equal(0, Count("Оповещение включено"));
         }
 
+        [Fact]
+        public void LoadedConfigGetsTheStageNamesAndKeepsOnlyItsOwnSounds()
+        {
+            File.WriteAllText(ConfigPath, "{ \"Versions\": { \"VersionType\": \"V1\", \"KitchenOrderConfig\": { \"NewKitchenOrder\": "
+                + "{ \"Sounds\": [ { \"Path\": \"Tone.wav\", \"IsEnable\": true } ] } } } }");
+
+            Plugin = new DigitalVoicePlugin();
+
+            var stage = ((V1)DigitalVoicePlugin.PluginConfigManager.Current.Versions).KitchenOrderConfig.NewKitchenOrder;
+            Assert.Equal("Новый заказ", stage.Name);
+            Assert.Equal("Tone.wav", Assert.Single(stage.Sounds).Path);
+        }
+
         [Theory]
         [InlineData("{ \"IsEnabled\": true, \"Versions\": { \"VersionType\": \"V2\" } }")]
         [InlineData("{ \"IsEnabled\": true, ")]
@@ -58,6 +71,13 @@ namespace Resto.Front.Api.DigitalVoice.Tests
 
                 WaitForSound("Tone");
                 Assert.Equal(0, Sounds("NewKitchenOrder"));
+
+                // An emptied file keeps the config in use.
+                changed.Reset();
+                File.WriteAllText(ConfigPath, "");
+                Assert.True(changed.Wait(5000), "ConfigChanged not raised");
+                Kitchen(EntityEventType.Added, KitchenOrderProcessingStatus.Idle);
+                WaitForSound("Tone", 2);
             }
             finally
             {

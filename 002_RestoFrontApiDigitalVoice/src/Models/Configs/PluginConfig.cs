@@ -3,6 +3,7 @@ using Resto.Front.Api.DigitalVoice.Converters;
 using Resto.Front.Api.DigitalVoice.Attributes;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 
 namespace Resto.Front.Api.DigitalVoice.Models.Configs
 {
@@ -41,8 +42,8 @@ namespace Resto.Front.Api.DigitalVoice.Models.Configs
         #region Constructors
 
         /// <summary>
-        /// Deserialization sets properties only after this constructor runs, so names are assigned
-        /// to the default V1 objects before any loaded data replaces them.
+        /// Deserialization sets properties only after this constructor runs and replaces the
+        /// default V1 objects named here, so the loaded ones are named again once it is done.
         /// </summary>
         public PluginConfig()
         {
@@ -68,6 +69,12 @@ namespace Resto.Front.Api.DigitalVoice.Models.Configs
                 }
             }
 
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            AssignSoundConfigNames(this);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Resto.Front.Api.DigitalVoice.Attributes;
 using Resto.Front.Api.DigitalVoice.Enums;
 using System.Collections.Generic;
@@ -33,9 +34,10 @@ namespace Resto.Front.Api.DigitalVoice.Models.Configs
         /// </summary>
         public string DeviceName { get; set; } = "";
         /// <summary>
-        /// Starts with one Sound entry. Newtonsoft.Json by default adds saved items to an existing
-        /// list, so on load this default entry stays in front of them.
+        /// Starts with one Sound entry. On load the saved list replaces it, rather than being added
+        /// after it as Newtonsoft.Json does by default.
         /// </summary>
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<Sound> Sounds { get; set; } = new List<Sound> { new Sound() };
         public bool IsEnable { get; set; } = true;
     }
