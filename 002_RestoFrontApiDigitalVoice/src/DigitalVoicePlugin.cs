@@ -359,13 +359,19 @@ namespace Resto.Front.Api.DigitalVoice
                             // so the removal sound still plays once for orders not seen by the
                             // order queue. Setting the flag to true afterwards keeps every later
                             // kitchen event for the same order silent.
-                            _deletedOrders.TryGetValue(kitchenOrder.BaseOrderId, out hasDeleted);
+                            lock (_deletedOrders)
+                            {
+                                _deletedOrders.TryGetValue(kitchenOrder.BaseOrderId, out hasDeleted);
+                            }
                             if (!hasDeleted)
                             {
                                 PluginContext.Log.Info($"Оповещаем об удалении заказа {kitchenOrder.BaseOrderId} ");
                                 PluginContext.Log.Info("KitchenOrder Removed " + _kitchenOrderConfig.RemovedKitchenOrder.Sounds.FirstOrDefault(x => x.IsEnable)?.Path);
                                 this.ProcessNotificationSound(_kitchenOrderConfig.RemovedKitchenOrder);
-                                _deletedOrders[kitchenOrder.BaseOrderId] = true;
+                                lock (_deletedOrders)
+                                {
+                                    _deletedOrders[kitchenOrder.BaseOrderId] = true;
+                                }
                                 PluginContext.Log.Info($"оповестили что удален {kitchenOrder.BaseOrderId} ");
                             }
                             continue;
@@ -455,10 +461,13 @@ namespace Resto.Front.Api.DigitalVoice
                             // An order is only registered here as not yet announced. The kitchen
                             // queue plays the sound and flips the flag, and an order that is
                             // already marked is not reset.
-                            if (!_deletedOrders.ContainsKey(orderId))
+                            lock (_deletedOrders)
                             {
-                                PluginContext.Log.Info($"Пока не оповестили что удален {orderId} ");
-                                _deletedOrders[orderId] = false;
+                                if (!_deletedOrders.ContainsKey(orderId))
+                                {
+                                    PluginContext.Log.Info($"Пока не оповестили что удален {orderId} ");
+                                    _deletedOrders[orderId] = false;
+                                }
                             }
                         }
                     }
@@ -498,8 +507,16 @@ namespace Resto.Front.Api.DigitalVoice
                     {
                         var values = _orderDeliverySnapshots.Values;
                         // Only snapshots without a known cooking finish time are checked. Once the
-                        // finish time is recorded, the order is no longer reported as late.
-                        var over = _orderDeliverySnapshots.Where(x => x.Value.OrderCookingFinishTime == null);
+                        // finish time is recorded, or the order is cancelled or closed, the order is
+                        // no longer reported as late. The list is taken under the lock that the
+                        // delivery queue stores snapshots with.
+                        List<KeyValuePair<Guid, DeliverySnapshot>> over;
+                        lock (_orderDeliverySnapshots)
+                        {
+                            over = _orderDeliverySnapshots.Where(x => x.Value.OrderCookingFinishTime == null
+                                && x.Value.Status != DeliveryChangesStatus.Cancelled
+                                && x.Value.Status != DeliveryChangesStatus.Closed).ToList();
+                        }
                         foreach (var item in over)
                         {
                             // An order counts as late once expected completion plus
@@ -869,12 +886,15 @@ namespace Resto.Front.Api.DigitalVoice
             DateTime? orderCookingFinishTime)
         {
             PluginContext.Log.Info($"StoreSnapshot");
-            this._orderDeliverySnapshots[orderId] = new DeliverySnapshot
+            lock (_orderDeliverySnapshots)
             {
-                Status = deliveryStatus,
-                CookingCompletedTime = cookingCompletedTime,
-                OrderCookingFinishTime = orderCookingFinishTime
-            };
+                this._orderDeliverySnapshots[orderId] = new DeliverySnapshot
+                {
+                    Status = deliveryStatus,
+                    CookingCompletedTime = cookingCompletedTime,
+                    OrderCookingFinishTime = orderCookingFinishTime
+                };
+            }
         }
 
         private void ProcessNotificationSound(SoundConfig notificationConfig)

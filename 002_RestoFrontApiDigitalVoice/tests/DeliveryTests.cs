@@ -65,6 +65,7 @@ namespace Resto.Front.Api.DigitalVoice.Tests
         {
             var late = Guid.NewGuid();
             var finished = Guid.NewGuid();
+            var cancelled = Guid.NewGuid();
             var started = DateTime.Now.AddHours(-1);
             Delivery(EntityEventType.Added, late, DeliveryStatus.New, kitchenItems: new List<KitchenOrderItem>
             {
@@ -74,12 +75,19 @@ namespace Resto.Front.Api.DigitalVoice.Tests
             {
                 new KitchenOrderItem { Processing1BeginTime = started, CookingTime = TimeSpan.FromMinutes(20), ProcessingCompleteTime = started.AddMinutes(20) }
             });
-            WaitForSound("NewDeliveryOrder", 2);
+            Delivery(EntityEventType.Added, cancelled, DeliveryStatus.New, kitchenItems: new List<KitchenOrderItem>
+            {
+                new KitchenOrderItem { Processing1BeginTime = started, CookingTime = TimeSpan.FromMinutes(20) }
+            });
+            Delivery(EntityEventType.Changed, cancelled, DeliveryStatus.Cancelled);
+            WaitForSound("NewDeliveryOrder", 3);
+            WaitForSound("CancelledStateOrder");
 
             typeof(DigitalVoicePlugin).GetMethod("CheckDelyCallback", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Plugin, new object[] { null });
 
             Assert.Equal(1, Count("Опаздывает заказ " + late));
             Assert.Equal(0, Count("Опаздывает заказ " + finished));
+            Assert.Equal(0, Count("Опаздывает заказ " + cancelled));
             Assert.Equal(1, Sounds("TimeOutStateOrder"));
         }
 
