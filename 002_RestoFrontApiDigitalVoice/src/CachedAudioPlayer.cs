@@ -136,7 +136,7 @@ namespace Resto.Front.Api.DigitalVoice
 
         private MMDevice GetDevice(string name)
         {
-            var enumerator = new MMDeviceEnumerator();
+            using var enumerator = new MMDeviceEnumerator();
             var deviceSource = enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active);
 
             MMDevice device = null;

@@ -149,6 +149,15 @@ namespace Resto.Front.Api.DigitalVoice
                 _watcher.EnableRaisingEvents = true;
             }
 
+            /// <summary>
+            /// Stops the watcher and the reload timer that Init set up.
+            /// </summary>
+            public static void Stop()
+            {
+                _watcher?.Dispose();
+                _reloadTimer?.Dispose();
+            }
+
             private static void ReloadConfig()
             {
                 PluginContext.Log.Info("Reloading pluginConfig.json...");
@@ -168,10 +177,17 @@ namespace Resto.Front.Api.DigitalVoice
             PluginConfigManager.LoadOrCreateDefault();
             PluginConfigManager.Init();
             _player = new CachedAudioPlayer();
-            PluginConfigManager.ConfigChanged += (_, __) =>
+            EventHandler<Models.Configs.PluginConfig> configChanged = (_, __) =>
             {
                 PluginContext.Log.Info("Конфиг обновлён");
             };
+            PluginConfigManager.ConfigChanged += configChanged;
+            // Released at Dispose with the watcher that raises it.
+            subscriptions.Push(System.Reactive.Disposables.Disposable.Create(() =>
+            {
+                PluginConfigManager.ConfigChanged -= configChanged;
+                PluginConfigManager.Stop();
+            }));
             subscriptions.Push(PluginContext.Operations.AddButtonToPluginsMenu("Устройства вывода", this.DeviceButtonClick));
 
             // A null config stops setup here. In that case no notifications are subscribed and the
@@ -209,8 +225,8 @@ namespace Resto.Front.Api.DigitalVoice
         {
             Task.Factory.StartNew(() =>
             {
-                // GetConsumingEnumerable blocks while the queue is empty and never ends unless the
-                // collection is completed. This loop therefore owns a thread of its own for the
+                // GetConsumingEnumerable blocks while the queue is empty and ends once Dispose
+                // completes the collection. This loop therefore owns a thread of its own for the
                 // plugin's lifetime and handles events strictly one at a time.
                 foreach (var entityAction in _deliveryOrderChanges.GetConsumingEnumerable())
                 {
@@ -933,6 +949,11 @@ namespace Resto.Front.Api.DigitalVoice
             // The timer is null when the plugin was disabled or the config was unreadable at
             // startup.
             this.timer?.Dispose();
+            // Completing the queues ends their loops once what is queued has been handled.
+            _orderChanges.CompleteAdding();
+            _kitchenOrderChanges.CompleteAdding();
+            _balancerOrderChanges.CompleteAdding();
+            _deliveryOrderChanges.CompleteAdding();
             _player.Dispose();
         }
     }

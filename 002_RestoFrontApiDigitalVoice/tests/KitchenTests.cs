@@ -88,7 +88,7 @@ namespace Resto.Front.Api.DigitalVoice.Tests
             Assert.Equal(1, Sounds("NewKitchenOrder"));
 
             Plugin.Dispose();
-            // The static config watcher may still reload the file this test saved; that is not an event.
+            // A reload of the file this test saved, already under way at Dispose, may still log; that is not an event.
             Thread.Sleep(1000);
             int lines = Host.Log.Lines.Count;
 

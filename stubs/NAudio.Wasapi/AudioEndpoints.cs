@@ -39,7 +39,7 @@ namespace NAudio.CoreAudioApi
         public string DeviceFriendlyName { get; }
     }
 
-    public class MMDeviceEnumerator
+    public class MMDeviceEnumerator : IDisposable
     {
         public IEnumerable<MMDevice> EnumerateAudioEndPoints(DataFlow dataFlow, DeviceState stateMask)
         {
@@ -50,6 +50,11 @@ namespace NAudio.CoreAudioApi
         public MMDevice GetDefaultAudioEndpoint(DataFlow dataFlow, Role role)
         {
             return EnumerateAudioEndPoints(dataFlow, DeviceState.Active).First();
+        }
+
+        // Holds nothing to release.
+        public void Dispose()
+        {
         }
     }
 }
