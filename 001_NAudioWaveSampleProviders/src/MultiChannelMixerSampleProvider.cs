@@ -227,7 +227,7 @@ namespace NAudio.Wave.SampleProviders
             // 2 outputs gives 256 frames read from each input.
             int AssignableSamples = count / OutputChannels;
             int n;
-            bool LastChannelMuted = false;
+            bool EarlierInputMixed = false;
             lock (sources)
             {
                 // The lock keeps inputs from being added or removed during a mix pass.
@@ -264,7 +264,7 @@ namespace NAudio.Wave.SampleProviders
                                             // After the first mixed input, a zero routing gain is
                                             // skipped where earlier inputs wrote, as it adds nothing
                                             // there; past that it still writes its silence.
-                                            if (!(source.ChannelVolumes[inputChannel][outputChannel] == 0 & LastChannelMuted & outSampleNumber <= lastSampleWrote))
+                                            if (!(source.ChannelVolumes[inputChannel][outputChannel] == 0 & EarlierInputMixed & outSampleNumber <= lastSampleWrote))
                                             {
                                                 // The first write to an output sample assigns and
                                                 // later ones add; this relies on output indices
@@ -296,7 +296,7 @@ namespace NAudio.Wave.SampleProviders
                                     }
                                     // Set after the first mixed input so later inputs sum into the
                                     // buffer instead of replacing it.
-                                    LastChannelMuted = true;
+                                    EarlierInputMixed = true;
                                 }
                             }
                         }
