@@ -123,8 +123,7 @@ namespace NAudio.Wave.SampleProviders
             float[] Output = new float[buffer.Length];
             for (int index = 0; index <= buffer.Length - 1; index += 1)
             {
-                float Element = buffer[index];
-                Output[index] = Element;
+                Output[index] = buffer[index];
             }
             return Output;
         }
