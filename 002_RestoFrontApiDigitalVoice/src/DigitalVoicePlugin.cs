@@ -393,12 +393,12 @@ namespace Resto.Front.Api.DigitalVoice
                             continue;
                         }
 
-                        var hasChages = false;
+                        var hasChanges = false;
 
-                        // On the first sighting of a kitchen order, hasChages is true. An Added
+                        // On the first sighting of a kitchen order, hasChanges is true. An Added
                         // event therefore plays the "new" sound and then the sound for its current
                         // status as well.
-                        this.DetectChanges(kitchenOrder.Id, kitchenOrder.ProcessingStatus, out hasChages);
+                        this.DetectChanges(kitchenOrder.Id, kitchenOrder.ProcessingStatus, out hasChanges);
 
                         switch (entityAction.EventType)
                         {
@@ -413,7 +413,7 @@ namespace Resto.Front.Api.DigitalVoice
                                 break;
                         }
 
-                        if (!hasChages)
+                        if (!hasChanges)
                         {
                             PluginContext.Log.Info("KitchenOrderConfig NoChanges");
                             continue;
@@ -565,26 +565,26 @@ namespace Resto.Front.Api.DigitalVoice
             try
             {
                 var path = System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "Доступные устройства.txt");
-                var mesage = "";
+                var message = "";
                 var devices = DigitalVoicePlugin.GetAudioDevices().ToList();
 
                 PluginContext.Log.Info($"Найдено {devices.Count} устройств");
 
-                var deviseNames = devices.Select(x => x.DeviceFriendlyName);
+                var deviceNames = devices.Select(x => x.DeviceFriendlyName);
 
                 // The file is overwritten on each click, so it lists only the devices found this
                 // time.
                 using (StreamWriter sw = new StreamWriter(path, false))
                 {
-                    foreach (var name in deviseNames)
+                    foreach (var name in deviceNames)
                     {
                         sw.WriteLine(name);
-                        mesage += name + "\r\n";
+                        message += name + "\r\n";
                     }
                 }
 
 
-                tuple.viewManager.ShowOkPopup("Доступные устройства получены", "После нажатия кнопки ОК откроется папка с файлом Доступные устройства.txt\r\n\r\n" + mesage, null);
+                tuple.viewManager.ShowOkPopup("Доступные устройства получены", "После нажатия кнопки ОК откроется папка с файлом Доступные устройства.txt\r\n\r\n" + message, null);
 
                 var directoryName = Path.GetDirectoryName(path);
                 // Starting a directory path opens it in the shell's file browser.
@@ -691,15 +691,15 @@ namespace Resto.Front.Api.DigitalVoice
             }
         }
 
-        private void DetectChanges(Guid orderId, BalanserStatus status, out bool hasChages)
+        private void DetectChanges(Guid orderId, BalanserStatus status, out bool hasChanges)
         {
 
-            hasChages = false;
+            hasChanges = false;
             BalanserSnapshot snapshot;
             if (!this._orderBalanserSnapshots.TryGetValue(orderId, out snapshot))
             {
                 this.StoreSnapshot(orderId, status);
-                hasChages = true;
+                hasChanges = true;
                 return;
             }
 
@@ -707,7 +707,7 @@ namespace Resto.Front.Api.DigitalVoice
             {
                 PluginContext.Log.Info($"Сменился статус заказ с балансира с {snapshot.Status} на  {status}");
                 this.StoreSnapshot(orderId, status);
-                hasChages = true;
+                hasChanges = true;
             }
         }
         private void StoreSnapshot(Guid orderId, BalanserStatus status)
@@ -715,15 +715,15 @@ namespace Resto.Front.Api.DigitalVoice
             this._orderBalanserSnapshots[orderId] = new BalanserSnapshot { Status = status };
         }
 
-        private void DetectChanges(Guid orderId, KitchenOrderProcessingStatus status, out bool hasChages)
+        private void DetectChanges(Guid orderId, KitchenOrderProcessingStatus status, out bool hasChanges)
         {
             PluginContext.Log.Info($"DetectChanges");
-            hasChages = false;
+            hasChanges = false;
             KitchenOrderSnapshot snapshot;
             if (!this._orderKitchenSnapshots.TryGetValue(orderId, out snapshot))
             {
                 this.StoreSnapshot(orderId, status);
-                hasChages = true;
+                hasChanges = true;
                 return;
             }
 
@@ -731,7 +731,7 @@ namespace Resto.Front.Api.DigitalVoice
             {
                 PluginContext.Log.Info($"Сменился статус кухонного заказа с  с {snapshot.Status} на  {status}");
                 this.StoreSnapshot(orderId, status);
-                hasChages = true;
+                hasChanges = true;
             }
         }
 
@@ -786,7 +786,7 @@ namespace Resto.Front.Api.DigitalVoice
 
             // The longest CookingTime among the kitchen items. It is used as the expected cooking
             // duration for the whole order.
-            var maxTackingTime =
+            var maxCookingTime =
                 kitchenOrder?.Items?.OrderBy(x => x.CookingTime)
                     .LastOrDefault(x => x.CookingTime.HasValue)?.CookingTime;
 
@@ -797,11 +797,11 @@ namespace Resto.Front.Api.DigitalVoice
             // delivery order itself.
             var orderCookingFinishTime = cookingFinishTime ?? order.CookingFinishTime;
 
-            if (cookingStartTime.HasValue && maxTackingTime.HasValue)
+            if (cookingStartTime.HasValue && maxCookingTime.HasValue)
             {
                 // For example, cooking starting at 12:00 with a longest item time of 25 minutes
                 // gives an expected completion of 12:25.
-                cookingCompletedTime = cookingStartTime.Value + maxTackingTime.Value;
+                cookingCompletedTime = cookingStartTime.Value + maxCookingTime.Value;
             }
 
             DeliverySnapshot snapshot;
