@@ -206,7 +206,7 @@ namespace Resto.Front.Api.DigitalVoice
 
                 // TimeSpan.Zero runs the first lateness check immediately, and later checks run
                 // every five minutes.
-                timer = new Timer(CheckDelyCallback, null, TimeSpan.Zero, TimeSpan.FromMinutes(5));
+                timer = new Timer(CheckDelayCallback, null, TimeSpan.Zero, TimeSpan.FromMinutes(5));
                 subscriptions.Push(PluginContext.Notifications.OrderChanged.Subscribe(OrderChangedNotification));
                 subscriptions.Push(PluginContext.Notifications.KitchenOrderChanged.Subscribe(KitchenOrderChangedNotification));
                 subscriptions.Push(PluginContext.Notifications.DeliveryOrderChanged.Subscribe(DeliveryOrderChangedNotification));
@@ -504,9 +504,9 @@ namespace Resto.Front.Api.DigitalVoice
                 _orderChanges.Add(args.Entity.Id);
             }
         }
-        private void CheckDelyCallback(object state)
+        private void CheckDelayCallback(object state)
         {
-            PluginContext.Log.Info($"CheckDelyCallback");
+            PluginContext.Log.Info($"CheckDelayCallback");
             // Only the V1 config layout is handled. Any other Versions value makes the check do
             // nothing.
             var v1 = _currentConfig.Versions as V1;
@@ -518,7 +518,7 @@ namespace Resto.Front.Api.DigitalVoice
                 }
                 else
                 {
-                    var orderDelyConfig = v1.DeliveryOrderConfig;
+                    var orderDelayConfig = v1.DeliveryOrderConfig;
                     try
                     {
                         var values = _orderDeliverySnapshots.Values;
@@ -547,7 +547,7 @@ namespace Resto.Front.Api.DigitalVoice
                             if (isOver)
                             {
                                 PluginContext.Log.Info("Опаздывает заказ " + item.Key);
-                                this.ProcessNotificationSound(orderDelyConfig.TimeOutStateOrder);
+                                this.ProcessNotificationSound(orderDelayConfig.TimeOutStateOrder);
                             }
                         }
                     }

@@ -83,7 +83,7 @@ namespace Resto.Front.Api.DigitalVoice.Tests
             WaitForSound("NewDeliveryOrder", 3);
             WaitForSound("CancelledStateOrder");
 
-            typeof(DigitalVoicePlugin).GetMethod("CheckDelyCallback", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Plugin, new object[] { null });
+            typeof(DigitalVoicePlugin).GetMethod("CheckDelayCallback", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Plugin, new object[] { null });
 
             Assert.Equal(1, Count("Опаздывает заказ " + late));
             Assert.Equal(0, Count("Опаздывает заказ " + finished));
