@@ -11,6 +11,6 @@ namespace Resto.Front.Api.DigitalVoice.Models.Snapshots
         /// <summary>
         /// Дата обновления
         /// </summary>
-        public DateTime UpdateDateTimeUct { get; set; } = DateTime.UtcNow;
+        public DateTime UpdateDateTimeUtc { get; set; } = DateTime.UtcNow;
     }
 }
