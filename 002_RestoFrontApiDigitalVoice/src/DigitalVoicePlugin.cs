@@ -521,7 +521,6 @@ namespace Resto.Front.Api.DigitalVoice
                     var orderDelayConfig = v1.DeliveryOrderConfig;
                     try
                     {
-                        var values = _orderDeliverySnapshots.Values;
                         // Only snapshots without a known cooking finish time are checked. Once the
                         // finish time is recorded, or the order is cancelled or closed, the order is
                         // no longer reported as late. The list is taken under the lock that the
@@ -868,20 +867,20 @@ namespace Resto.Front.Api.DigitalVoice
                 {
                     return DeliveryChangesStatus.Packed;
                 }
-                if (kitchenOrder.Items.All((x => x.ProcessingStatus == KitchenOrderItemProcessingStatus.Processed)))
+                if (kitchenOrder.Items.All(x => x.ProcessingStatus == KitchenOrderItemProcessingStatus.Processed))
                 {
                     return DeliveryChangesStatus.CookingCompleted;
                 }
                 // One item in any active cooking state is enough to report CookingStarted, even if
                 // other items are still idle.
-                if (kitchenOrder.Items.Any((x => x.ProcessingStatus == KitchenOrderItemProcessingStatus.Waiting
-                                                 || x.ProcessingStatus == KitchenOrderItemProcessingStatus.TimeToCook
-                                                 || x.ProcessingStatus == KitchenOrderItemProcessingStatus.Printed
-                                                 || x.ProcessingStatus == KitchenOrderItemProcessingStatus.Processing)))
+                if (kitchenOrder.Items.Any(x => x.ProcessingStatus == KitchenOrderItemProcessingStatus.Waiting
+                                                || x.ProcessingStatus == KitchenOrderItemProcessingStatus.TimeToCook
+                                                || x.ProcessingStatus == KitchenOrderItemProcessingStatus.Printed
+                                                || x.ProcessingStatus == KitchenOrderItemProcessingStatus.Processing))
                 {
                     return DeliveryChangesStatus.CookingStarted;
                 }
-                if (kitchenOrder.Items.Any((x => x.ProcessingStatus == KitchenOrderItemProcessingStatus.Idle)))
+                if (kitchenOrder.Items.Any(x => x.ProcessingStatus == KitchenOrderItemProcessingStatus.Idle))
                 {
                     return DeliveryChangesStatus.Confirmed;
                 }
