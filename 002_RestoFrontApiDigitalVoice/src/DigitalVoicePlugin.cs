@@ -563,7 +563,7 @@ namespace Resto.Front.Api.DigitalVoice
         {
             try
             {
-                var path = System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "Доступные устройства.txt");
+                var path = Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "Доступные устройства.txt");
                 var message = "";
                 var devices = DigitalVoicePlugin.GetAudioDevices().ToList();
 
